@@ -147,12 +147,12 @@ namespace UnityEngine
             width = image.Width;
             height = image.Height;
             pixels = new Color[width * height];
+            byte[] d = image.Data;
             for (int y = 0; y < height; y++)
             {
                 for (int x = 0; x < width; x++)
                 {
                     int at = ((height - 1 - y) * width + x) * 4;
-                    byte[] d = image.Data;
                     pixels[y * width + x] = new Color(d[at] / 255f, d[at + 1] / 255f, d[at + 2] / 255f, d[at + 3] / 255f);
                 }
             }
