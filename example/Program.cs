@@ -51,6 +51,11 @@ for (int i = 1; i + 2 < args.Length; i += 3)
     else if (args[i] == "audio")
     {
         AudioClip clip = FileLoad.LoadAudioFile(folder, name);
+        if (clip == null)
+        {
+            Console.WriteLine("audio " + folder + "/" + name + " is missing");
+            continue;
+        }
         Console.WriteLine("audio " + clip.name + " samples=" + clip.samples + " channels=" + clip.channels + " frequency=" + clip.frequency);
     }
     else if (args[i] == "dialog")

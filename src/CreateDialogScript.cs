@@ -50,11 +50,16 @@ public class CreateDialogScript : MonoBehaviour
             {
                 break;
             }
-            // Empty lines make Substring throw. Tag lines must also be at least 4 characters long.
+            // Empty lines are skipped. Tag lines shorter than 4 characters are never [lin.
+            if (texts[redy].Length == 0)
+            {
+                redy++;
+                continue;
+            }
             GetTag = texts[redy].Substring(0, 1);
             if (GetTag.Equals("[") || GetTag.Equals("*") || GetTag.Equals(";") || GetTag.Equals("@"))
             {
-                SetTag = texts[redy].Substring(0, 4);
+                SetTag = texts[redy].Substring(0, System.Math.Min(4, texts[redy].Length));
                 if (SetTag.Equals("[lin"))
                 {
                     // "" の中を分割して２番目だけ取り出す

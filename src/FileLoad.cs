@@ -334,12 +334,17 @@ public class FileLoad : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds a mono clip from the left channel only, whatever the WAV channel count.
+    /// Builds a mono clip from the left channel only, whatever the WAV channel count. A missing
+    /// file gives null.
     /// </summary>
     public static AudioClip LoadAudioFile(string folderName , string fileName)
     {
         byte[] buf;
         buf = FileByteLoad(folderName, fileName, ".wav");
+        if (buf == null)
+        {
+            return null;
+        }
         WWUtils.Audio.WAV wav = new WWUtils.Audio.WAV(buf);
         AudioClip ac = AudioClip.Create("bg_com", wav.SampleCount, 1, wav.Frequency, false, false);
         ac.SetData(wav.LeftChannel, 0);
@@ -363,6 +368,7 @@ public class FileLoad : MonoBehaviour
         // A missing file yields a fresh 1x1 fully transparent texture instead of null.
         if (tex == null || !ChackLastReadSucssece)
         {
+            Destroy(tex);
             _clear = new Texture2D(1, 1);
             _clear.SetPixel(0, 0, new Color(0, 0, 0, 0));
             _clear.Apply();

@@ -11,6 +11,9 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+
+        /// <summary>Nothing native is held here, so there is nothing to release.</summary>
+        public static void Destroy(Object obj) { }
     }
 
     /// <summary>The host creates objects, adds components and calls Awake, Start and the mouse events through SendMessage.</summary>

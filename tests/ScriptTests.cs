@@ -81,7 +81,7 @@ public class ScriptTests : IDisposable
     [Fact]
     public void DialogKeepsTextLinesAndStopsAtSOrLognum()
     {
-        string[] lines = { "*label", "[cm]", "Hello", "[lin t=\"World\"]", ";note", "@jump", "Again", "[s]", "After" };
+        string[] lines = { "*label", "[cm]", "Hello", "", "[r]", "*", "[lin t=\"World\"]", ";note", "@jump", "Again", "[s]", "After" };
         Assert.Equal(new[] { "4", "Hello", "World", "Again" }, CreateDialogScript.instanse.CreateDialog(lines.Length, lines)[..4]);
         Assert.Equal(new[] { "3", "One", "Two" }, CreateDialogScript.instanse.CreateDialog(2, new[] { "One", "Two", "Three" })[..3]);
     }
@@ -166,6 +166,7 @@ public class ScriptTests : IDisposable
         clip.GetData(data, 0);
         Assert.Equal(("bg_com", 100, 1, 22050), (clip.name, clip.samples, clip.channels, clip.frequency));
         Assert.All(data, sample => Assert.Equal(0.5f, sample));
+        Assert.Null(FileLoad.LoadAudioFile("BGM", "none"));
     }
 
     [Fact]
