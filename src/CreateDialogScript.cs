@@ -10,7 +10,7 @@ public class CreateDialogScript : MonoBehaviour
     /// <summary>
     /// Fixed at 20 slots. Slot 0 holds the count, so at most 19 lines fit.
     /// </summary>
-    private string[] dialogs = new string[1 + (20 - 1)];
+    private string[] dialogs = new string[20];
     private static string[] SelectTexts;
 
     int redy;
@@ -19,7 +19,7 @@ public class CreateDialogScript : MonoBehaviour
 	void Start ()
 	{
         instanse = this;
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < dialogs.Length; i++)
         {
             dialogs[i] = string.Empty;
         }
