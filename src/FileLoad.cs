@@ -200,7 +200,7 @@ public class FileLoad : MonoBehaviour
         {
             FileFind[i] = false;
         }
-        for (i = 1; i < 1000; i++)
+        for (i = 1; i < FileFind.Length; i++)
         {
             // The number is zero-padded to three digits. For example, 7 becomes "p007" and 42
             // becomes "p042".
