@@ -157,7 +157,7 @@ public class FileLoad : MonoBehaviour
                 }
             }
         }
-        Debug.Log("SavePath=" + SavePathsw + "/" + SavePathst + string.Empty);
+        Debug.Log("SavePath=" + SavePathsw + "/" + SavePathst);
     }
 
     public static string DecryptString(string sourceString, string password)
@@ -503,7 +503,7 @@ public class FileLoad : MonoBehaviour
     public static string SavePath()
     {
         string SaveFile = string.Empty;
-        SaveFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + "/Library/Application Support/" + FileLoad.CompanyName + "/" + FileLoad.GameName + "/" + FileLoad.MaterialName + "/SaveData";
+        SaveFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "/Library/Application Support/" + FileLoad.CompanyName + "/" + FileLoad.GameName + "/" + FileLoad.MaterialName + "/SaveData";
         if (SavePathsw == 3)
         {
             SaveFile = SavePathst;
@@ -514,7 +514,7 @@ public class FileLoad : MonoBehaviour
         }
         // The %home% placeholder expands with a trailing slash, so write "%home%SaveData" rather
         // than "%home%/SaveData".
-        SaveFile = SaveFile.Replace("%home%", System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString() + "/");
+        SaveFile = SaveFile.Replace("%home%", System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "/");
         SaveFile = SaveFile.Replace("%assets%", Application.dataPath + "/../../");
         SaveFile = SaveFile.Replace("%asset%", Application.dataPath + "/../../");
         SaveFile = SaveFile.Replace("%assets%", Application.dataPath + "/../");
