@@ -382,7 +382,6 @@ public class FileLoad : MonoBehaviour
     /// </summary>
     public static FileInfo Filepathinfo(string folderName, string fileName)
     {
-        FileInfo info;
         string SaveFile = string.Empty;
         string tmp = string.Empty;
         bool isFind = false;
@@ -417,8 +416,7 @@ public class FileLoad : MonoBehaviour
             }
         }
 
-            info = new FileInfo(SaveFile);
-            return info;
+        return new FileInfo(SaveFile);
     }
 
 	/// <summary>
@@ -491,9 +489,7 @@ public class FileLoad : MonoBehaviour
 
     public static string GamePath()
     {
-        string SaveFile = string.Empty;
-        SaveFile = Application.dataPath + "/../../" + FileLoad.MaterialName + string.Empty;
-        return SaveFile;
+        return Application.dataPath + "/../../" + FileLoad.MaterialName;
     }
 
     /// <summary>
